@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 
 using PluginLogger;
 
-using VxSdkNet.Filters;
+using static VxSdkNet.Filters;
 
 using System.Net.Http;
 

@@ -7,7 +7,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
-using Microsoft.Practices.Unity;
+using Unity;
 using PluginLogger;
 
 namespace Dranetia.AccessControlVxPlugin.PluginAPI

@@ -10,6 +10,7 @@ using Dranetia.AccessControlVxPlugin.Services.VxSdk;
 using Dranetia.AccessControlVxPlugin.Services.VxSdk.Types;
 using Dranetia.Phoenix.Common.Components.ComboBoxes;
 using Dranetia.Phoenix.Common.Extensions;
+using VxSdkNet;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Timers;
 using System.Windows;
-using Dranetia.AccessControlVxPlugin.DataAccess;
 using Dranetia.AccessControlVxPlugin.Model;
 using Dranetia.AccessControlVxPlugin.PluginAPI;
 using PluginLogger;

@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.Unity;
+using Unity;
 using Dranetia.AccessControlVxPlugin.Model;
 using Dranetia.AccessControlVxPlugin.Utilities;
 using Dranetia.AccessControlVxPlugin.ViewModel;

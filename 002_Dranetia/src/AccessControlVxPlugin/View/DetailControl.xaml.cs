@@ -7,7 +7,7 @@ using Dranetia.AccessControlVxPlugin.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
 using PluginLogger;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Dranetia.AccessControlVxPlugin.View
 {

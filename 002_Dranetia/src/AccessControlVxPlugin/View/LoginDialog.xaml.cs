@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Dranetia.AccessControlVxPlugin.Managers;
 using Dranetia.AccessControlVxPlugin.Utilities;
 using Dranetia.AccessControlVxPlugin.ViewModel;

@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using Microsoft.Practices.Unity;
+using Unity;
 using Dranetia.AccessControlVxPlugin.Utilities;
 
 namespace Dranetia.AccessControlVxPlugin.View
@@ -8,7 +8,6 @@ namespace Dranetia.AccessControlVxPlugin.View
     using System.Windows;
     using System.Windows.Controls;
 
-    using Dranetia.AccessControlVxPlugin.Behaviors;
     using Dranetia.AccessControlVxPlugin.ViewModel;
     using Dranetia.Phoenix.Common;
 

@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.Unity;
+using Unity;
 using Dranetia.AccessControlVxPlugin.Messages;
 using Dranetia.AccessControlVxPlugin.Model;
 using Dranetia.AccessControlVxPlugin.Services.VxSdk.Types;

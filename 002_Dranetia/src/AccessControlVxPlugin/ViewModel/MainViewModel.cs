@@ -24,6 +24,7 @@ using Dranetia.Phoenix.Common.ViewModel;
 using System.Configuration;
 using Dranetia.Phoenix.Common.Extensions;
 using System.Drawing;
+using VxSdkNet;
 #endregion
 
 namespace Dranetia.AccessControlVxPlugin.ViewModel

@@ -1,5 +1,8 @@
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
+using Unity.ServiceLocation;
 using Dranetia.AccessControlVxPlugin.Components;
 using Dranetia.AccessControlVxPlugin.Managers;
 using Dranetia.AccessControlVxPlugin.PluginAPI;

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Dranetia.Phoenix.Common.ViewModel;
 using System;
 

@@ -11,7 +11,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Dranetia.AccessControlVxPlugin.Services.VxSdk.Types;
 using VxSdkNet;
-using VxSdkNet.Filters;
+using static VxSdkNet.Filters;
 
 namespace Dranetia.AccessControlVxPlugin.Services.VxSdk
 {

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using VxSdkNet;
-using VxSdkNet.Filters;
+using static VxSdkNet.Filters;
 
 
 namespace Dranetia.AccessControlVxPlugin.Services.VxSdk.Types

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using VxSdkNet;
-using VxSdkNet.Results;
+using static VxSdkNet.Results;
 
 namespace Dranetia.AccessControlVxPlugin.Services.VxSdk.Types
 {

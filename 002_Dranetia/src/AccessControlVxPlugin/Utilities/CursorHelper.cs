@@ -1,0 +1,51 @@
+using System.IO;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+
+namespace Dranetia.AccessControlVxPlugin.Utilities
+{
+    /// <summary>
+    /// Makes a mouse cursor from a WPF element.
+    /// </summary>
+    public static class CursorHelper
+    {
+        /// <summary>
+        /// Renders the measured and arranged element into a cursor with the given hotspot.
+        /// </summary>
+        public static Cursor CreateCursor(UIElement element, int xHotSpot, int yHotSpot)
+        {
+            int width = (int)element.RenderSize.Width;
+            int height = (int)element.RenderSize.Height;
+            RenderTargetBitmap bitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
+            bitmap.Render(element);
+
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bitmap));
+            using (MemoryStream png = new MemoryStream())
+            {
+                encoder.Save(png);
+
+                // A .cur file holding one PNG image: header, directory entry with the hotspot, image.
+                MemoryStream cursor = new MemoryStream();
+                BinaryWriter writer = new BinaryWriter(cursor);
+                writer.Write((short)0);
+                writer.Write((short)2);
+                writer.Write((short)1);
+                writer.Write((byte)(width >= 256 ? 0 : width));
+                writer.Write((byte)(height >= 256 ? 0 : height));
+                writer.Write((byte)0);
+                writer.Write((byte)0);
+                writer.Write((short)xHotSpot);
+                writer.Write((short)yHotSpot);
+                writer.Write((int)png.Length);
+                writer.Write(22);
+                writer.Write(png.ToArray());
+                writer.Flush();
+                cursor.Position = 0;
+                return new Cursor(cursor);
+            }
+        }
+    }
+}
