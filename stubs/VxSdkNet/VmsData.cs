@@ -35,7 +35,7 @@ namespace VxSdkNet
                 if (_current == null)
                 {
                     string file = ConfigurationManager.AppSettings["VxSdkNetDataFile"]
-                        ?? Path.Combine(Path.GetDirectoryName(typeof(VmsData).Assembly.Location), "vms-data.json");
+                        ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vms-data.json");
                     _current = JsonConvert.DeserializeObject<VmsData>(File.ReadAllText(file));
                 }
 

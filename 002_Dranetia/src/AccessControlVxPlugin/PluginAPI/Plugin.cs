@@ -170,6 +170,12 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
 
         public void MainViewLoaded(object sender, RoutedEventArgs e)
         {
+            // Without a token from the host the login dialog asks for a user and starts the loading.
+            if (string.IsNullOrEmpty(_pluginHostManager.GetAuthToken()))
+            {
+                ((MainView)sender).loginDialog.Show();
+                return;
+            }
             _pluginHostManager.StartBackgroundLoading();
         }
 

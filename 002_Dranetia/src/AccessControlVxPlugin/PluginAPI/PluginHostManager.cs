@@ -275,6 +275,15 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
                     eventSortDirection = new SerSortDirection("Ascending");
                     _mainViewModel.SortDirections.Add(eventSortDirection);
                 }
+                // Events are placed by SortDirection, so a first start selects the first entries.
+                if (_mainViewModel.SortType == null)
+                {
+                    _mainViewModel.SortType = _mainViewModel.SortTypes[0];
+                }
+                if (_mainViewModel.SortDirection == null)
+                {
+                    _mainViewModel.SortDirection = _mainViewModel.SortDirections[0];
+                }
                 _mainViewModel.InsideLoadSortLists = false;
             }));
         }

@@ -31,7 +31,17 @@ namespace Dranetia.AccessControlVxPlugin.Services.VxSdk
         Task<IEnumerable<VxUser>> GetUsers();
 
         Task<VxDataSource> GetDataSourceById(string id);
+    }
 
-        Task<BitmapSource> GetSnapShot(VxClip clip);
+    /// <summary>
+    /// The snapshot call, kept out of IVxSdk so that the interface names no WPF type and the VMS calls
+    /// load where WPF does not.
+    /// </summary>
+    public static class VxSdkSnapshot
+    {
+        public static Task<BitmapSource> GetSnapShot(this IVxSdk sdk, VxClip clip)
+        {
+            return ((VxSdk)sdk).GetSnapShot(clip);
+        }
     }
 }
