@@ -24,7 +24,7 @@ namespace Dranetia.Phoenix.Common.Components.Buttons
 namespace Dranetia.Phoenix.Common.Components.ComboBoxes
 {
     /// <summary>
-    /// An item a FilterSelectorBox lists, shown by its selection text.
+    /// An item a FilterSelectorBox lists, with the text shown while it is selected.
     /// </summary>
     public interface IFilterSelectorBoxItem
     {
@@ -45,16 +45,11 @@ namespace Dranetia.Phoenix.Common.Components.ComboBoxes
     }
 
     /// <summary>
-    /// A drop-down of filter items. ItemSelected tells that the user picked an item.
+    /// A drop-down of filter items, each shown by its ToString. ItemSelected tells that the user picked an item.
     /// </summary>
     public class FilterSelectorBox : ComboBox
     {
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-
-        public FilterSelectorBox()
-        {
-            DisplayMemberPath = nameof(IFilterSelectorBoxItem.SelectionText);
-        }
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {

@@ -142,7 +142,8 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
             {
                 var resources = new ResourceDictionary
                 {
-                    Source = new Uri(uri, UriKind.Relative)
+                    // The plug-in's own dictionaries are named relative to its assembly, not the host's.
+                    Source = new Uri(uri.StartsWith("/") ? uri : "/Dranetia.AccessControlVxPlugin;component/" + uri, UriKind.Relative)
                 };
                 Application.Current.Resources.MergedDictionaries.Add(resources);
             }

@@ -670,7 +670,10 @@ namespace Dranetia.AccessControlVxPlugin.View
 
         private void eListView_MouseUp(object sender, MouseButtonEventArgs e)
         {
-
+            if (e.ChangedButton == MouseButton.Right)
+            {
+                OpenPopupWithDetails(sender as EventListView);
+            }
         }
     }
 }
