@@ -12,7 +12,7 @@ namespace VxSdkNet
 {
     /// <summary>
     /// The VMS the stand-in serves. The file comes from the app setting "VxSdkNetDataFile", else
-    /// vms-data.json beside this assembly.
+    /// vms-data.json, relative to the program's folder.
     /// </summary>
     public class VmsData
     {
@@ -34,8 +34,8 @@ namespace VxSdkNet
             {
                 if (_current == null)
                 {
-                    string file = ConfigurationManager.AppSettings["VxSdkNetDataFile"]
-                        ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vms-data.json");
+                    string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                        ConfigurationManager.AppSettings["VxSdkNetDataFile"] ?? "vms-data.json");
                     _current = JsonConvert.DeserializeObject<VmsData>(File.ReadAllText(file));
                 }
 
