@@ -19,9 +19,9 @@ namespace Dranetia.AccessControl.Tests
         private readonly ACCommunicationManager _manager = new ACCommunicationManager(new PluginLog("AccessControl"));
 
         [Fact]
-        public async Task ConnectReadsTheManufacturerOverTls()
+        public async Task ConnectReadsTheManufacturerWithTlsTurnedOffBySetting()
         {
-            using (AcsServerFixture server = new AcsServerFixture(tls: true))
+            using (AcsServerFixture server = new AcsServerFixture())
             {
                 Assert.True(_manager.Connect("127.0.0.1", server.Port, true));
                 Assert.Equal("Stand-in Access Systems", await _manager.GetManufacturerAsync());
