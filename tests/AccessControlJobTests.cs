@@ -66,10 +66,13 @@ namespace Dranetia.AccessControl.Tests
             using (AcsServerFixture server = new AcsServerFixture())
             {
                 _manager.Connect("127.0.0.1", server.Port, false);
-                ACSAccessPoint door = _manager.Client.GetAccessPointList().First(p => p.Id == "d1");
+                AccessPoint onScreen = new AccessPoint(_manager.Client.GetAccessPointList().First(p => p.Id == "d1"));
+                ACSAccessPoint door = onScreen.GetACSAccessPoint();
                 door.Status = ACSAccessPointStatus.ACSAccessPointLocked;
 
                 Assert.True(await _manager.SetAccessPointStateAsync(door));
+                // The toggle's copy leaves the point on screen as it was, so the refresh sees the change.
+                Assert.Equal(ACSAccessPointStatus.ACSAccessPointNormal, onScreen.Status);
                 Assert.True(await _manager.AckAlarmAsync("a1"));
                 Assert.True(await _manager.SetAlarmStateAsync("a1", ACSAlarmState.OFF));
                 Assert.False(_manager.AckAlarm(string.Empty));

@@ -155,9 +155,16 @@ namespace Dranetia.AccessControlVxPlugin.Utilities
         /// <returns></returns>
         public ACSAccessPoint GetACSAccessPoint()
         {
-            // Returns the wrapped instance itself, so edits made through the setters are already
-            // in it.
-            return _acsAccessPoint;
+            // Returns a copy of the wrapped instance, so a change made to it leaves the point on
+            // screen as it is until the refresh reads the new state.
+            return new ACSAccessPoint
+            {
+                Id = _acsAccessPoint.Id,
+                Name = _acsAccessPoint.Name,
+                DeviceType = _acsAccessPoint.DeviceType,
+                Status = _acsAccessPoint.Status,
+                SupportedIconIds = _acsAccessPoint.SupportedIconIds
+            };
         }
         #region INotifyPropertyChanged Members
 
