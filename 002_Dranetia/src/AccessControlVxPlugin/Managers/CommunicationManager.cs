@@ -1011,7 +1011,7 @@ namespace Dranetia.AccessControlVxPlugin.Managers
                     return false;
                 }
                 // The user name matches as a case-sensitive substring.
-                if (!myEvent.Source_User_Name.Contains(_lastPluginState.User.Name))
+                if (!myEvent.Source_User_Name.Contains(_lastPluginState.User.UPN))
                 {
                     return false;
                 }

@@ -328,7 +328,12 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
         {
             _logger.TraceInformation("LoadBackgroundData() -> Loading background data");
 
-            await _communicationManager.Authenticate();
+            // A refused sign-in ends this load, so that the login dialog can start another.
+            if (!await _communicationManager.Authenticate())
+            {
+                LoadingInBackground = false;
+                return;
+            }
 
             //Load configuration
             await LoadConfigurationFromCore();

@@ -124,6 +124,7 @@ namespace Dranetia.AccessControlVxPlugin.Utilities
                 Situation_Type = eventObj.SituationType;
                 SituationTypeForDisplay = SituationTypeToDisplayStringConverter.Convert(eventObj.SituationType);
                 Source_Device_ID = eventObj.SourceDeviceId;
+                Dev_Name = eventObj.SourceDeviceName ?? string.Empty;
                 Source_User_Name = eventObj.SourceUserName;
                 // For example, a UTC time comes out as "3/7/2021 02:05:09 PM", with two-digit
                 // hours and seconds.

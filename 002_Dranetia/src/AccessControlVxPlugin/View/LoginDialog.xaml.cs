@@ -1,5 +1,6 @@
 using Unity;
 using Dranetia.AccessControlVxPlugin.Managers;
+using Dranetia.AccessControlVxPlugin.Services.VxSdk;
 using Dranetia.AccessControlVxPlugin.Utilities;
 using Dranetia.AccessControlVxPlugin.ViewModel;
 using PluginLogger;
@@ -77,8 +78,8 @@ namespace Dranetia.AccessControlVxPlugin.View
                 }
                 finally
                 {
-                    // _loggedIn is set before the awaited background load, so the box hides even
-                    // if that load later fails.
+                    // _loggedIn is set only after a sign-in that the VMS accepted, so the box stays
+                    // open after a refused one.
                     if (_loggedIn)
                         Hide();
                     _loggingIn = false; // other login attempts allowed.
@@ -95,8 +96,8 @@ namespace Dranetia.AccessControlVxPlugin.View
         }
 
         /// <summary>
-        /// Only stores the address and credentials on the host manager; nothing here checks them,
-        /// so "success" means the values were stored.
+        /// Stores the address and credentials on the host manager and starts the loading, which
+        /// signs in first. The box hides only when the VMS accepted the sign-in.
         /// </summary>
         private async Task AttemptLogin(string address, string username, string password, int port, bool useSSL)
         {
@@ -118,10 +119,15 @@ namespace Dranetia.AccessControlVxPlugin.View
                 _pluginHostManager.BaseURIStore = urlString;
                 _pluginHostManager.UserName = username;
                 _pluginHostManager.PassWord = password;
-                _logger.TraceInformation($"Login successful.");
-                _loggedIn = true;
 
                 await _pluginHostManager.StartBackgroundLoading();
+                if (!ViewModelLocator.Container.Resolve<IVxSdk>().IsConnected)
+                {
+                    throw new UnauthorizedAccessException("The VMS refused the user name or password.");
+                }
+                _logger.TraceInformation($"Login successful.");
+                _loggedIn = true;
+                Application.Current.Dispatcher.Invoke(Hide);
             }
             catch (Exception exc)
             {
@@ -135,6 +141,7 @@ namespace Dranetia.AccessControlVxPlugin.View
                 // the UI thread.
                 Application.Current.Dispatcher.Invoke(() =>
                 {
+                    Cursor = null;
                     MessageBox.Show("Unable to validate username and password.", "Error");
                     passwordTextBox.Focus();
                 });

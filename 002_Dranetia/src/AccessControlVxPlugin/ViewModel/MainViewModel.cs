@@ -437,7 +437,7 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
                     NotifyPropertyChanged("SortType");
                     if (!InsideLoadSortLists)
                     {
-                        ApplyCurrentFilter(false);
+                        ApplyCurrentFilter();
                     }
                 }
             }
@@ -453,7 +453,7 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
                     NotifyPropertyChanged("SortDirection");
                     if (!InsideLoadSortLists)
                     {
-                        ApplyCurrentFilter(false);
+                        ApplyCurrentFilter();
                     }
                 }
             }
@@ -1795,14 +1795,14 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
             Events.Clear();
         }
         /// <summary>
-        /// Only a resort applies the window trim and refreshes the view. The count shown is
-        /// Events.Count, which includes items the view filter hides.
+        /// Only a resort applies the window trim, refreshes the view and hides the details panel.
+        /// The count shown is Events.Count, which includes items the view filter hides.
         /// </summary>
         public void RefreshEventsList(bool resort)
         {
-            ShowDetails = false;
             if (resort)
             {
+                ShowDetails = false;
                 SortOnRefresh();
                 _eventView.Refresh();
             }
@@ -1915,9 +1915,9 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
                 {
                     return false;
                 }
-                // User matching is a substring test, so selecting user "Ann" also keeps events
-                // from "Anna".
-                if (!myEvent.Source_User_Name.Contains(EventPluginState.User.Name))
+                // User matching is a substring test on the UPN, so selecting "ann@corp" also
+                // keeps events from "joann@corp".
+                if (!myEvent.Source_User_Name.Contains(EventPluginState.User.UPN))
                 {
                     return false;
                 }
