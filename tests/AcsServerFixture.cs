@@ -13,10 +13,11 @@ namespace Dranetia.AccessControl.Tests
     {
         public AcsServer Server { get; }
 
-        public AcsServerFixture(bool tls = false)
+        public AcsServerFixture(bool tls = false, int port = 0, Action<AcsData> change = null)
         {
             AcsData data = AcsData.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "acs-data.json"));
-            Server = new AcsServer(data, 0, tls ? MakeCertificate() : null);
+            change?.Invoke(data);
+            Server = new AcsServer(data, port, tls ? MakeCertificate() : null);
             new Thread(Server.Run) { IsBackground = true }.Start();
         }
 

@@ -70,6 +70,12 @@ namespace Dranetia.AccessControl.Tests
                 Assert.Equal(2, image.Width);
                 Assert.NotNull(client.GetUser("u1").GetImage());
             }
+
+            // With the port omitted the client uses the default port; a reply past 256 KB arrives whole.
+            using (new AcsServerFixture(port: 20772, change: data => data.UserImages["u2"] = new byte[300 * 1024]))
+            {
+                Assert.Equal(300 * 1024, new AccessControlIPCClient("127.0.0.1").GetUserImage("u2").Length);
+            }
         }
 
         [Fact]

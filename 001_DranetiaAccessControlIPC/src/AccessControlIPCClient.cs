@@ -21,7 +21,7 @@ namespace Dranetia.AccessControlIPC
     public class AccessControlIPCClient : IACSServer, IDisposable
     {
         private string _address = String.Empty;
-        private int _port;
+        private int _port = 20772;
         private bool _ssl;
         private bool _disposed = false;
 
@@ -29,7 +29,7 @@ namespace Dranetia.AccessControlIPC
         /// Constructor for an access control system IPC client object.
         /// </summary>
         /// <param name="address">IP address of the AC system to connect to. e.g. 10.61.3.196</param>
-        /// <param name="port">Port number of the AC system to connect to. eg. 49152</param>
+        /// <param name="port">Port number of the AC system to connect to. eg. 49152; 0 or omitted keeps the default 20772</param>
         /// <param name="enableSSL">Optional, default is false, set to true to use Secure Socket Layer connection</param>
         public AccessControlIPCClient(string address, int port = 0, bool enableSSL = false)
         {
@@ -831,6 +831,11 @@ namespace Dranetia.AccessControlIPC
 
                     while (!fDone)
                     {
+                        // A reply longer than the buffer grows it rather than reading past its end.
+                        if (responseLength == cmdBuffer.Length)
+                        {
+                            Array.Resize(ref cmdBuffer, cmdBuffer.Length * 2);
+                        }
                         int length = stream.Read(cmdBuffer, responseLength, 1);
                         if (length == 0)
                         {
@@ -880,8 +885,7 @@ namespace Dranetia.AccessControlIPC
             SslPolicyErrors sslPolicyErrors)
         {
             if (sslPolicyErrors == SslPolicyErrors.None ||
-                sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch) ||
-                sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateChainErrors))
+                sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
                 return true;
 
             Trace.WriteLine("Certificate error: " + sslPolicyErrors);
@@ -890,7 +894,8 @@ namespace Dranetia.AccessControlIPC
         }
 
         /// <summary>
-        /// Call back for certificate validation. Accepts self-signed certificates.
+        /// Call back for certificate validation. Accepts self-signed certificates, but only when they name the
+        /// address connected to.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="certificate"></param>
@@ -905,7 +910,7 @@ namespace Dranetia.AccessControlIPC
                 return true;
             }
 
-            if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) != 0)
+            if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
             {
                 if (chain != null && chain.ChainStatus != null)
                 {
