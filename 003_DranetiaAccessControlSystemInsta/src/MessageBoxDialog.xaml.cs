@@ -73,6 +73,8 @@ namespace Dranetia.AccessControlSystem.Installer.ClientBootstrapperUI.Utilities
             _autoCloseTimer = new Timer { Interval = 3000 };
             _autoCloseTimer.Elapsed += AutoCloseTimerElapsed;
             _autoCloseTimer.Start();
+            // However the window closes, the timer goes with it.
+            Closed += delegate { _autoCloseTimer.Dispose(); };
         }
 
 
@@ -104,7 +106,7 @@ namespace Dranetia.AccessControlSystem.Installer.ClientBootstrapperUI.Utilities
                 if (_autoCloseTimer != null)
                 {
                     // Unhooking stops a later tick from calling Close again on a window that is
-                    // already closed; the timer itself is left running.
+                    // already closed; the timer is disposed once the window has closed.
                     _autoCloseTimer.Elapsed -= AutoCloseTimerElapsed;
                 }
 
