@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Dranetia.AccessControlVxPlugin.Managers;
@@ -50,6 +51,32 @@ namespace Dranetia.AccessControl.Tests
             Assert.True(await SignIn());
             Assert.False(await SignIn("admin", "wrong"));
             Assert.False(_sdk.IsConnected);
+
+            // The VMS is reached at the base URI's host, without its port.
+            Assert.True(await SignIn());
+            Assert.Equal("127.0.0.1", StandInSystem().Ip);
+        }
+
+        [Fact]
+        public async Task EachSubscriberGetsTheEventsOfItsOwnSituationsOnce()
+        {
+            await _sdk.Login(new VxEndpoint { Username = "admin", Password = "admin-pass" });
+            List<VxSituation> situations = (await _sdk.GetSituations()).ToList();
+            List<string> seen = new List<string>();
+            await _sdk.SubscribeToEventsByType(e => seen.Add("a " + e.SituationType), situations.Take(1));
+            await _sdk.SubscribeToEventsByType(e => seen.Add("b " + e.SituationType), situations.Skip(1).Take(1));
+
+            foreach (KeyValuePair<Action<Event>, List<Situation>> subscription in StandInSystem().Subscriptions)
+            {
+                subscription.Key(new Event { SituationType = subscription.Value[0].Type });
+            }
+
+            Assert.Equal(new[] { "a " + situations[0].Type, "b " + situations[1].Type }, seen);
+        }
+
+        private VXSystem StandInSystem()
+        {
+            return (VXSystem)typeof(VxSdk).GetField("_system", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_sdk);
         }
 
         [Fact]
@@ -114,6 +141,7 @@ namespace Dranetia.AccessControl.Tests
                 "and(source_user_name,ack_user eq 'a','b')", query);
             Assert.Equal("(id nexists)", new UnaryExpression("id", UnaryExpressionType.NotExists).ToString());
             Assert.Equal(string.Empty, new UnaryExpression().ToString());
+            Assert.Equal("(source_user_name eq 'O''Neil')", new BinaryExpression("source_user_name", ExpressionOp.Equal, "O'Neil").ToString());
         }
 
         [Fact]
@@ -155,6 +183,14 @@ namespace Dranetia.AccessControl.Tests
             CommunicationManager restarted = new CommunicationManager(_sdk, new PluginLog("AccessControl"));
             config = await restarted.GetClientConfig();
             Assert.Equal(49153, config.AccessControlConfiguration.AccessControlList.Single().Port);
+            Assert.Single(await _sdk.GetObjects());
+
+            // A first save that nothing read before reports success, and the next save updates that object.
+            VmsData.Current = null;
+            Assert.True(await SignIn());
+            CommunicationManager fresh = new CommunicationManager(_sdk, new PluginLog("AccessControl"));
+            Assert.True(await fresh.SaveClientConfigAsync(config));
+            await fresh.SaveClientConfigAsync(config);
             Assert.Single(await _sdk.GetObjects());
         }
 

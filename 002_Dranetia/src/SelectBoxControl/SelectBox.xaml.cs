@@ -351,6 +351,12 @@ namespace SelectBoxControl
 
         private void SelectListPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            // The clicked item is selected first, since the list would only select it after this.
+            var clicked = ItemsControl.ContainerFromElement(SelectList, e.OriginalSource as DependencyObject) as ListBoxItem;
+            if (clicked != null)
+            {
+                SelectList.SelectedItem = clicked.Content;
+            }
             this.OpenPopup(false, false, false, true);
             base.OnPreviewMouseDown(e);
         }
@@ -456,8 +462,9 @@ namespace SelectBoxControl
             {
                 if (e.Key == Key.Escape)
                 {
+                    // Closes without committing the highlighted item, so the box is reset.
                     this.SelectNothingInList();
-                    this.OpenPopup(false, true, false, true);
+                    this.OpenPopup(false, true, false, false);
                 }
                 else if (e.Key == Key.Tab)
                 {

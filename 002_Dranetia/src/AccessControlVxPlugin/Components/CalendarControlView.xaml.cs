@@ -125,6 +125,8 @@ namespace Dranetia.AccessControlVxPlugin.Components
             // Subscribed on load and removed on unload, so repeated load/unload cycles never stack
             // handlers.
             IsVisibleChanged += CalendarControlIsVisibleChanged;
+            // Already visible when loaded, as in an opening popup: no change follows to start the timer.
+            if (IsVisible) _dateRangeUpdateTimer.Start();
 
             if (DateVisibility != Visibility.Visible) FocusOnTimeSelector();
             else FocusOnDateSelector();

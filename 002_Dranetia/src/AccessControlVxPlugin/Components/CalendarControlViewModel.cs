@@ -12,7 +12,7 @@ namespace Dranetia.AccessControlVxPlugin.Components
         #region Private Members
         private DateTime _timestamp = DateTime.Now;
         private DateTime _timeOnly = DateTime.Now;
-        private DateTime _calendarTarget;
+        private DateTime _calendarTarget = DateTime.Now;
 
         private bool _isCurrentTimeButtonKeyboardFocused;
         private bool _isGoButtonKeyboardFocused;

@@ -89,6 +89,9 @@ namespace Dranetia.AccessControlVxPlugin.Components
         {
             var dateTime = (DateTime)e.NewValue;
             dateTime.ThrowIfNotUtc();
+            // A lowered maximum brings the value down with it.
+            var panel = (CalendarPanel)d;
+            if (panel.Value > dateTime) panel.SetValue(ValueProperty, dateTime);
         }
 
         public DateTime MaxValue
@@ -112,6 +115,9 @@ namespace Dranetia.AccessControlVxPlugin.Components
         {
             var dateTime = (DateTime)e.NewValue;
             dateTime.ThrowIfNotUtc();
+            // A raised minimum brings the value up with it.
+            var panel = (CalendarPanel)d;
+            if (panel.Value < dateTime) panel.SetValue(ValueProperty, dateTime);
         }
 
         public DateTime MinValue

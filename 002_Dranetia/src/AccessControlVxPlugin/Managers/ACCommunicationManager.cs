@@ -594,6 +594,11 @@ namespace Dranetia.AccessControlVxPlugin.Managers
                                 break;
                             }
                         }
+                        // A point removed on the server shows as a shorter list.
+                        if (accessPoints.Count != accessControlPointsUI.Count)
+                        {
+                            itemChanged = true;
+                        }
                         // The list is cleared and rebuilt only when something differs, which
                         // avoids resetting selection and bindings on every poll when nothing
                         // changed.

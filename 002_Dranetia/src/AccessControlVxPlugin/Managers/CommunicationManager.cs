@@ -109,7 +109,7 @@ namespace Dranetia.AccessControlVxPlugin.Managers
             System.Uri baseUri = new System.Uri(BaseUri);
             VxEndpoint vxEndpoint = new VxEndpoint
             {
-                Ip = baseUri.Authority,
+                Ip = baseUri.Host,
                 Port = (ushort)baseUri.Port,
                 AuthToken = AuthToken,
                 Username = UserName,
@@ -131,11 +131,12 @@ namespace Dranetia.AccessControlVxPlugin.Managers
         }
 
         /// <summary>
-        /// Function to receive VMS events
+        /// Function to receive VMS events. They arrive on the SDK's thread, and are added on the UI thread, where
+        /// the event list is merged.
         /// </summary>
         public async void OnVxSystemEvent(VxEvent systemEvent)
         {
-            await AddUpdateEvent(systemEvent);
+            await Application.Current.Dispatcher.Invoke(() => AddUpdateEvent(systemEvent));
         }
 
         /// <summary>
@@ -843,9 +844,15 @@ namespace Dranetia.AccessControlVxPlugin.Managers
                     };
 
                     bool saveResult = await _vxsdk.SaveObject(newDataObj);
+                    success = saveResult;
                     if (!saveResult)
                     {
                         _logger.TraceInformation("Exception saving client config");
+                    }
+                    else
+                    {
+                        // Reads the new object back, so the next save updates it in place.
+                        await GetClientConfig();
                     }
                     Messenger.Default.Send(new UpdateUIMessage());
                 }

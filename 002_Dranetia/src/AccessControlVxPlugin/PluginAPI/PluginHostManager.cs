@@ -112,8 +112,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
 
         #region Public Properties
         /// <summary>
-        /// Setting the flag here ends the refresh loops only once the finalizer runs, and nothing
-        /// else in this class sets it.
+        /// RequestClose sets the flag that ends the refresh loops; the finalizer sets it too.
         /// </summary>
         ~PluginHostManager()
         {
@@ -306,13 +305,14 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
                 {
                     _communicationManager.AuthToken = GetAuthToken();
                 }
-                // Exceptions during loading are only logged, so a failed load leaves
-                // LoadingInBackground true.
+                // Exceptions during loading are logged and end the load, so a later request can
+                // start another.
                 await LoadBackgroundData();
             }
             catch (Exception ex)
             {
                 _logger.TraceCritical("Unable to make serenity call: " + ex.Message);
+                LoadingInBackground = false;
             }
 
             _logger.TraceInformation("worker_LoadInBackground() -> Finished loading in the background.");
@@ -363,10 +363,9 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
             try
             {
                 _logger.TraceInformation("RefreshAccessPoints() -> loading access points.");
-                // Dispatcher.Invoke with an async lambda returns at its first await, so the clear
-                // runs on the UI thread but the fetch may finish after this method returns. Fetch
-                // errors do not reach this catch.
-                Application.Current.Dispatcher.Invoke(async () =>
+                // The clear and the fetch run on the UI thread, and the load waits for the fetch, so
+                // its errors reach this catch.
+                await Application.Current.Dispatcher.Invoke(async () =>
                 {
                     _mainViewModel.AccessControlPoints.Clear();
                     await _acCommunicationManager.GetAccessPointsAsync(_mainViewModel.AccessControlPoints);
@@ -429,7 +428,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
                     // before Loaded is set.
                     var config = await _communicationManager.GetClientConfig();
                     _mainViewModel.AccessControlPluginConfig.Id = config.Id;
-                    _mainViewModel.AccessControlPluginConfig.AccessControlConfiguration = config.AccessControlConfiguration;
+                    _mainViewModel.AccessControlPluginConfig.AccessControlConfiguration = config.AccessControlConfiguration ?? new AccessControlConfiguration();
                     _mainViewModel.AccessControlPluginConfig.Loaded = true;
                     if (_mainViewModel.AccessControlPluginConfig.AccessControlConfiguration != null &&
                         string.IsNullOrEmpty(_mainViewModel.AccessControlPluginConfig.AccessControlConfiguration
@@ -453,7 +452,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
             try
             {
                 _logger.TraceInformation("RefreshUsers() -> loading users.");
-                Application.Current.Dispatcher.Invoke(async () =>
+                await Application.Current.Dispatcher.Invoke(async () =>
                 {
                     _mainViewModel.Users.Clear();
                     await _communicationManager.TryGetUsers(_mainViewModel.Users);
@@ -470,7 +469,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
             try
             {
                 _logger.TraceInformation("RefreshIntegrationUsers() -> loading access control users.");
-                Application.Current.Dispatcher.Invoke(async () =>
+                await Application.Current.Dispatcher.Invoke(async () =>
                 {
                     _mainViewModel.AccessControlUsers.Clear();
                     await _acCommunicationManager.GetUsersAsync(_mainViewModel.AccessControlUsers);
@@ -584,9 +583,14 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
         {
             Application.Current.Dispatcher.BeginInvoke((Action)( () =>
             {
-                _acWorker = new BackgroundWorker();
-                _acWorker.DoWork += worker_EventUpdateInBackground;
-                _acWorker.RunWorkerAsync();
+                // One polling loop at a time: a later load reuses the running one.
+                if (_worker != null)
+                {
+                    return;
+                }
+                _worker = new BackgroundWorker();
+                _worker.DoWork += worker_EventUpdateInBackground;
+                _worker.RunWorkerAsync();
             }));
 
         }
@@ -630,6 +634,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
             {
                 _logger.TraceCritical("Unable to refresh events " + ex.Message);
             }
+            _worker = null;
             LoadingACInBackground = false;
         }
 
@@ -656,12 +661,13 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
         }
 
         /// <summary>
-        /// The alarm timer is stopped before the host closes, so no more elapsed callbacks start
-        /// reconnect or refresh workers.
+        /// The alarm timer is stopped and the event polling loop ended before the host closes, so no more
+        /// elapsed callbacks start reconnect or refresh workers.
         /// </summary>
         public void RequestClose()
         {
             _logger.TraceInformation("RequestClose() -> Requesting close.");
+            _shuttingDown = true;
 
             if (_alarmRefreshTimer != null)
             {
@@ -829,6 +835,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
                     !string.IsNullOrEmpty(_mainViewModel.SelectedAccessControlSystem.AccessControlSystem.IPAddress) &&
                     _mainViewModel.SelectedAccessControlSystem.AccessControlSystem.Port != 0)
                 {
+                    LoadingACInBackground = true;
                     _acWorker = new BackgroundWorker();
                     _acWorker.DoWork += worker_ACLoadInBackground;
                     _acWorker.RunWorkerAsync();
@@ -842,8 +849,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
             try
             {
                 _logger.TraceInformation("worker_ACLoadInBackground() -> Started loading in the background.");
-                // If a connection attempt throws, the static flag stays true and no later attempt
-                // proceeds.
+                // The static flag is cleared when a connection attempt ends, also by an exception.
                 if (!_isServiceConnecting)
                 {
                     _isServiceConnecting = true;
@@ -854,6 +860,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
             catch (Exception ex)
             {
                 _logger.TraceCritical("Unable to communicate with Access Control: " + ex.Message);
+                _isServiceConnecting = false;
             }
             LoadingACInBackground = false;
             _logger.TraceInformation("worker_ACLoadInBackground() -> Finished loading in the background.");

@@ -136,10 +136,9 @@ namespace Dranetia.AccessControlVxPlugin.Utilities
                 switch (eventObj.SituationType)
                 {
                     case "client/logon":
-                        // A name that is empty or made only of '@' leaves no element, so [0]
-                        // throws. The outer catch then skips every later step, and the extra data
-                        // is not parsed. For example, "admin@local" gives "admin".
-                        var sourceUser = Source_User_Name.Split(new[] { '@' }, StringSplitOptions.RemoveEmptyEntries)[0];
+                        // A missing or empty name leaves the user blank, and the later steps still
+                        // run. For example, "admin@local" gives "admin".
+                        var sourceUser = Source_User_Name?.Split(new[] { '@' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
                         EventSourceForDisplay = string.Format("{0}: Admin Portal", sourceUser);
                         break;
                 }
@@ -260,9 +259,8 @@ namespace Dranetia.AccessControlVxPlugin.Utilities
             {
                 if (_isBanner != value)
                 {
-                    // The other two banner flags are cleared only when this flag changes from
-                    // true. Setting it to true leaves them as they are.
-                    if (_isBanner)
+                    // Setting this flag to true clears the other two banner flags.
+                    if (value)
                     {
                         IsAckBanner = false;
                         IsNoBanner = false;
@@ -283,7 +281,7 @@ namespace Dranetia.AccessControlVxPlugin.Utilities
             {
                 if (_isNoBanner != value)
                 {
-                    if (_isNoBanner)
+                    if (value)
                     {
                         IsAckBanner = false;
                         IsBanner = false;
@@ -336,7 +334,7 @@ namespace Dranetia.AccessControlVxPlugin.Utilities
             {
                 if (_isAckBanner != value)
                 {
-                    if (_isAckBanner)
+                    if (value)
                     {
                         IsBanner = false;
                         IsNoBanner = false;
@@ -1169,11 +1167,10 @@ namespace Dranetia.AccessControlVxPlugin.Utilities
             {
                 if (this.Properties != null && !string.IsNullOrEmpty(propertyKey))
                 {
-                    // FirstOrDefault returns a default pair when nothing matches, and that pair
-                    // wrapped as nullable always has a value. A missing key therefore returns
-                    // null, not the empty string.
+                    // FirstOrDefault returns a default pair, with a null key, when nothing matches;
+                    // a missing key then keeps the empty string.
                     KeyValuePair<string, string>? propertyPair = Properties.FirstOrDefault(x => x.Key == propertyKey);
-                    if (propertyPair.HasValue)
+                    if (propertyPair.Value.Key != null)
                     {
                         propertyValue = propertyPair.Value.Value;
                     }

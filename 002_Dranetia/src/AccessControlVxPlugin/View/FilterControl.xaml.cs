@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -80,10 +81,10 @@ namespace Dranetia.AccessControlVxPlugin.View
         /// <param name="e"> TextCompositionEventArgs</param>
         private static void ValidateDateTimeControls(TextCompositionEventArgs e)
         {
-            // Convert.ToChar on a string throws unless the string is exactly one character, so
-            // composed input of any other length ends in an exception here. Only letters are
-            // blocked; digits, separators and other symbols still reach the date picker.
-            if (!Char.IsLetter(Convert.ToChar(e.Text)))
+            // Composed input may hold several characters; it is blocked when any is a letter.
+            // Only letters are blocked; digits, separators and other symbols still reach the date
+            // picker.
+            if (!e.Text.Any(Char.IsLetter))
             {
                 e.Handled = false;
             }

@@ -82,11 +82,11 @@ namespace Dranetia.AccessControlVxPlugin.View
 
                         if (_dispatcherTimer != null)
                         {
-                            // Any earlier timer is stopped before a new one replaces it.
-                            StopClips();
+                            // Any earlier timer is stopped at once, before a new one replaces it.
+                            _dispatcherTimer.Stop();
                         }
 
-                        _showingClips = true;
+                        _showingClips = IsOpen;
                         _dispatcherTimer = new DispatcherTimer();
                         _dispatcherTimer.Tick += dispatcherTimerTick;
                         _dispatcherTimer.Interval = _timeBetweenFrames;

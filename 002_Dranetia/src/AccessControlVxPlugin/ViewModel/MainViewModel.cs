@@ -2290,7 +2290,7 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
                         control.ServerName = ServerName;
                         // Changes are mirrored into the selected system only when the edited IP is
                         // the selected one.
-                        if (SelectedAccessControlSystem.AccessControlSystem.IPAddress == AccessControlIP)
+                        if (SelectedAccessControlSystem != null && SelectedAccessControlSystem.AccessControlSystem.IPAddress == AccessControlIP)
                         {
                             SelectedAccessControlSystem.AccessControlSystem.Port = control.Port;
                             SelectedAccessControlSystem.AccessControlSystem.UseSSL = control.UseSSL;
@@ -2420,9 +2420,10 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
                     _savingSettings = false;
                 }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-
+                _logger.TraceError("Unable to save access control settings: " + ex.Message);
+                _savingSettings = false;
             }
         }
 

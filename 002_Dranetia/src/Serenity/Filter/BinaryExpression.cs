@@ -36,14 +36,14 @@ namespace Dranetia.Serenity.Filter
         public ExpressionOp Op { get; set; }
 
         /// <summary>
-        /// Each value is wrapped in single quotes and joined by commas. Fields ["a","b"] with Like
-        /// and values ["x","y"] give "(a,b likei 'x','y')".
+        /// Each value is wrapped in single quotes, with its own quotes doubled, and joined by commas.
+        /// Fields ["a","b"] with Like and values ["x","y"] give "(a,b likei 'x','y')".
         /// </summary>
         public override string ToString()
         {
             var fields = GetFieldString();
             var op = Op.ToOpString();
-            var values = string.Join(",", Values.Select(v => "'" + v + "'"));
+            var values = string.Join(",", Values.Select(v => "'" + v.Replace("'", "''") + "'"));
             return $"({fields} {op} {values})";
         }
     }

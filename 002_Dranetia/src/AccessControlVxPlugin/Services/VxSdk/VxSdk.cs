@@ -68,7 +68,8 @@ namespace Dranetia.AccessControlVxPlugin.Services.VxSdk
 
                 var vxSituations = _cachedSituations.Where(cs => situations.Any(s => cs.Type == s.Type));
 
-                success = await Task.Run(() => _system.SubscribeToEventsByType(OnEvent, vxSituations.ToList())) == Results.Value.ResultSuccess;
+                // Each handler gets the events of its own situations, once.
+                success = await Task.Run(() => _system.SubscribeToEventsByType(vxEvent => handler(new VxEvent(vxEvent)), vxSituations.ToList())) == Results.Value.ResultSuccess;
             }
 
             return success;
@@ -328,7 +329,8 @@ namespace Dranetia.AccessControlVxPlugin.Services.VxSdk
                 {
                     result = await content.ReadAsByteArrayAsync();
 
-                    if (result == null)
+                    // The first part holds the image.
+                    if (result != null)
                     {
                         break;
                     }
