@@ -522,9 +522,9 @@ namespace Dranetia.AccessControlIPC
                             }
                             else
                             {
-                                foreach (ACSIcon alarm in iconListResponse.Icons)
+                                foreach (ACSIcon icon in iconListResponse.Icons)
                                 {
-                                    icons.Add(alarm);
+                                    icons.Add(icon);
                                 }
                             }
 
@@ -629,17 +629,17 @@ namespace Dranetia.AccessControlIPC
                 {
                     if (aclResp.Type == ACSGetAccessPointListResponse.CommandName)
                     {
-                        ACSGetAccessPointListResponse iconListResponse = aclResp.Response as ACSGetAccessPointListResponse;
-                        if (iconListResponse != null)
+                        ACSGetAccessPointListResponse accessPointListResponse = aclResp.Response as ACSGetAccessPointListResponse;
+                        if (accessPointListResponse != null)
                         {
                             if (page == 1)
                             {
-                                accessPoints = iconListResponse.AccessPoints;
-                                totalPages = iconListResponse.Pages;
+                                accessPoints = accessPointListResponse.AccessPoints;
+                                totalPages = accessPointListResponse.Pages;
                             }
                             else
                             {
-                                foreach (ACSAccessPoint access in iconListResponse.AccessPoints)
+                                foreach (ACSAccessPoint access in accessPointListResponse.AccessPoints)
                                 {
                                     accessPoints.Add(access);
                                 }
@@ -720,7 +720,7 @@ namespace Dranetia.AccessControlIPC
 
         #endregion access_control_API
 
-        #region near_infrastructure
+        #region network_infrastructure
 
         /// <summary>
         /// Send a command to the access control IPC server
@@ -800,8 +800,7 @@ namespace Dranetia.AccessControlIPC
                 }
 
                 // deserialize response
-                AccessControlResponse response = new AccessControlResponse(cmdString);
-                return response;
+                return new AccessControlResponse(cmdString);
             }
             catch (Exception e)
             {
@@ -933,7 +932,7 @@ namespace Dranetia.AccessControlIPC
             return false;
         }
 
-        #endregion near_infrastructure
+        #endregion network_infrastructure
 
         #region Dispose_methods
 
