@@ -203,8 +203,7 @@ namespace Dranetia.AccessControlVxPlugin.Components
                 // plus 14:05:00 becomes 3 Mar 14:05 local, then UTC.
                 var dateTime = ViewModel.Timestamp.Date.Add(ViewModel.TimeOnly.TimeOfDay).ToUniversalTime();
 
-                var newEventArgs = new DateTimeEventArgs(dateTime);
-                SelectDateTime(this, newEventArgs);
+                SelectDateTime(this, new DateTimeEventArgs(dateTime));
             }
         }
 
@@ -243,10 +242,10 @@ namespace Dranetia.AccessControlVxPlugin.Components
         {
             var minDate = new DateTime(2000, 1, 1);
             var maxDate = DateTime.Now;
-            var yesterday = DateTime.Today;
+            var today = DateTime.Today;
 
             calendar.DisplayDateStart = minDate;
-            calendar.DisplayDateEnd = yesterday;
+            calendar.DisplayDateEnd = today;
             dateSelector.Minimum = minDate;
             dateSelector.Maximum = maxDate;
             timeSelector.Minimum = minDate;

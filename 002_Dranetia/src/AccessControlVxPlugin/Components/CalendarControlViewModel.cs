@@ -79,8 +79,7 @@ namespace Dranetia.AccessControlVxPlugin.Components
                     NotifyPropertyChanged();
 
                     // Update timestamps and stuff when calendar-view target changes
-                    var tempTime = value.Add(Timestamp.TimeOfDay);
-                    Timestamp = tempTime;
+                    Timestamp = value.Add(Timestamp.TimeOfDay);
 
                     // Uses the field, not the property, to keep the time already held; the setter
                     // then re-dates it to Timestamp.

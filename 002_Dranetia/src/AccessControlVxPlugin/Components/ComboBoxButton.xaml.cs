@@ -20,7 +20,7 @@ namespace Dranetia.AccessControlVxPlugin.Components
         /// Raised with the clicked item and its index each time an item is chosen, including the
         /// same item twice.
         /// </summary>
-        public event EventHandler<ItemClickedEventArgs> _itemClicked;
+        public event EventHandler<ItemClickedEventArgs> ItemClicked;
 
         static ComboBoxButton()
         {
@@ -40,7 +40,7 @@ namespace Dranetia.AccessControlVxPlugin.Components
         {
             if (SelectedItem != null)
             {
-                _itemClicked?.Invoke(this, new ItemClickedEventArgs(SelectedItem, SelectedIndex));
+                ItemClicked?.Invoke(this, new ItemClickedEventArgs(SelectedItem, SelectedIndex));
                 // Set back to -1, which will allow the same item to be selected and the Selection Changed event to be fired
                 SelectedIndex = -1;
             }

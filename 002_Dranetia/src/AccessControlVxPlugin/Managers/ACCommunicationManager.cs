@@ -441,18 +441,18 @@ namespace Dranetia.AccessControlVxPlugin.Managers
 
         public bool AckAlarm(string alarmId)
         {
-	        bool AckAlarm = false;
+	        bool ackAlarm = false;
             if (_ipcClient != null)
             {
-                AckAlarm = _ipcClient.AckAlarm(alarmId);
+                ackAlarm = _ipcClient.AckAlarm(alarmId);
             }
 
 	        // As with SetAlarmState, no client and a failed acknowledge both yield false.
-	        if ( !AckAlarm )
+	        if ( !ackAlarm )
 	        {
 		        _logger.TraceInformation("AckAlarm() -> Acknowledging alarm failed");
 	        }
-	        return AckAlarm;
+	        return ackAlarm;
         }
 
         // Access Condition methods
@@ -570,16 +570,16 @@ namespace Dranetia.AccessControlVxPlugin.Managers
                         {
 							// An entry counts as the same point only when both Id and DeviceType
 							// match, so two devices sharing an Id stay distinct.
-							var matchingCP =
+							var matchingPoints =
                                 from ac in accessControlPointsUI
                                     where ac.Id == accessPoint.Id && ac.GetACSAccessPoint().DeviceType == accessPoint.DeviceType
                                         select ac;
-                            if (matchingCP.Any())
+                            if (matchingPoints.Any())
                             {
                                 // Any changed status marks the list dirty, but the loop keeps
                                 // going because a later point with no match must still be able to
                                 // end it early.
-                                if (matchingCP.Where(ac => ac.Status != accessPoint.Status).Any())
+                                if (matchingPoints.Where(ac => ac.Status != accessPoint.Status).Any())
                                 {
                                     itemChanged = true;
                                     // Do not break, make sure all values are not different

@@ -303,9 +303,7 @@ namespace Dranetia.AccessControlVxPlugin.Managers
                 // Add items
                 foreach (VxUser user in sortedUserCollection)
                 {
-                    allUserObject = new ESerUser(user);
-
-                    ObservableUsers.Add(allUserObject);
+                    ObservableUsers.Add(new ESerUser(user));
 
                     _logger.TraceInformation("User: " + user.Name);
                 }
@@ -361,13 +359,13 @@ namespace Dranetia.AccessControlVxPlugin.Managers
         {
             SerSitCat ownerSitCat = null;
 
-            string sStr = SerSitCat.GetSitCatName(situation.Type);
+            string sitCatName = SerSitCat.GetSitCatName(situation.Type);
 
             // Categories are matched by exact, case-sensitive name. Each situation type joins the
             // first category with that name.
             foreach (SerSitCat iSitCat in ObservableSitCats)	//iterate through all of the existing categories to see if we need to create a new one for this situation
             {
-                if (String.Compare(iSitCat.Name, sStr) == 0)
+                if (String.Compare(iSitCat.Name, sitCatName) == 0)
                 {
                     ownerSitCat = iSitCat;
                     break;
@@ -378,7 +376,7 @@ namespace Dranetia.AccessControlVxPlugin.Managers
             // its situation list.
             if (ownerSitCat == null)	//create a new situation category if we didn't find one
             {
-                ownerSitCat = new SerSitCat() { Name = sStr };
+                ownerSitCat = new SerSitCat() { Name = sitCatName };
                 ownerSitCat.Situations = new List<SerSituation>();
                 SerSituation situationAll = new SerSituation()
                 {
@@ -424,7 +422,7 @@ namespace Dranetia.AccessControlVxPlugin.Managers
 
                 if (pluginState.EndDateTimeFilter != null)
                 {
-                    searchEndTime = (DateTime)pluginState.EndDateTimeFilter;
+                    searchEndTime = pluginState.EndDateTimeFilter;
                 }
                 else
                 {
@@ -544,14 +542,14 @@ namespace Dranetia.AccessControlVxPlugin.Managers
 
         string GetFilterString(Dictionary<Value, string> filters)
         {
-            string mystring = String.Empty;
+            string filterString = String.Empty;
             foreach (KeyValuePair<Value, string> entry in filters)
             {
-                mystring += entry.Key.ToString() + ":" + entry.Value.ToString() + ",";
+                filterString += entry.Key.ToString() + ":" + entry.Value.ToString() + ",";
             }
 
             
-            return mystring;
+            return filterString;
         }
 
         Dictionary<VxSdkNet.Filters.Value, string> GetFilter(DateTime? startTime, DateTime? endTime, string sitCatName)

@@ -39,9 +39,9 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
                     // plugin and the host that the rest of the plugin reaches through it.
                     _pluginHostManager = ViewModelLocator.Container.Resolve<IPluginHostManager>();
                 }
-                catch (Exception exception1)
+                catch (Exception exception)
                 {
-                    Trace.WriteLine("Exception locating pluginHostManager " + exception1.Message);
+                    Trace.WriteLine("Exception locating pluginHostManager " + exception.Message);
                 }
                 
 

@@ -19,7 +19,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
-using Convert = System.Convert;
 
 namespace Dranetia.AccessControlVxPlugin.PluginAPI
 {
@@ -869,7 +868,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
         private async Task GetAccessControlData()
         {
             _logger.TraceInformation("GetAccessControlData() -> Retrieving access control data from :" + _mainViewModel.SelectedAccessControlSystem.AccessControlSystem.IPAddress + ":" + _mainViewModel.SelectedAccessControlSystem.AccessControlSystem.Port.ToString());
-            if (_acCommunicationManager.Connect(_mainViewModel.SelectedAccessControlSystem.AccessControlSystem.IPAddress, Convert.ToInt32(_mainViewModel.SelectedAccessControlSystem.AccessControlSystem.Port), _mainViewModel.SelectedAccessControlSystem.AccessControlSystem.UseSSL))
+            if (_acCommunicationManager.Connect(_mainViewModel.SelectedAccessControlSystem.AccessControlSystem.IPAddress, _mainViewModel.SelectedAccessControlSystem.AccessControlSystem.Port, _mainViewModel.SelectedAccessControlSystem.AccessControlSystem.UseSSL))
             {
                 // The value is cleared first so that a failed manufacturer lookup leaves it empty
                 // rather than stale.
@@ -1115,8 +1114,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
                     try
                     {
                         
-                        var eventObject = message.EventObject;
-                        eventObject.UserImage = await _acCommunicationManager.GetUserImageAsync(message.UserId);
+                        message.EventObject.UserImage = await _acCommunicationManager.GetUserImageAsync(message.UserId);
                        
                         if (message.EventObject.UserImage != null)
                         {

@@ -21,20 +21,19 @@ namespace Dranetia.AccessControlVxPlugin.Utilities
 
             // On failure TryParse sets dateTime to DateTime.MinValue, replacing the DateTime.Now
             // default.
-            var result = DateTime.TryParse(utcString, CultureInfo.CurrentCulture, theStyle, out dateTime);         
-            return result;
+            return DateTime.TryParse(utcString, CultureInfo.CurrentCulture, theStyle, out dateTime);
         }
 
          public static string UtcStringToLocalTimeString(string timeString, string timeFormat)
         {
             // Returned as is when the input is null or does not parse.
-            var utcTime = "invalid time value";
+            var localTime = "invalid time value";
             DateTime time;
             if ((timeString != null) && UtcStringToDateTime(timeString, out time))
             {
-                   utcTime = time.ToLocalTime().ToString(timeFormat);
+                   localTime = time.ToLocalTime().ToString(timeFormat);
             }
-            return utcTime;
+            return localTime;
         }
         public static string UtcStringToUtcFormattedString(string timeString, string timeFormat)
         {

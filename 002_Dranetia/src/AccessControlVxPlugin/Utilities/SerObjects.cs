@@ -1286,16 +1286,16 @@ namespace Dranetia.AccessControlVxPlugin.Utilities
         {
             // For example, "client/logon" gives "Client". A one-letter segment is kept as is. A
             // null type throws, and a type made only of slashes gives "Unknown".
-            var slit = sitType.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            if (slit == null || slit.Count() == 0)
+            var split = sitType.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (split == null || split.Count() == 0)
             {
                 return "Unknown";
             }
 
-            string processed = slit[0];
+            string processed = split[0];
             if (processed.Length > 1)
             {
-                processed = slit[0][0].ToString().ToUpper() + slit[0].Substring(1);
+                processed = split[0][0].ToString().ToUpper() + split[0].Substring(1);
             }
             return processed;
         }

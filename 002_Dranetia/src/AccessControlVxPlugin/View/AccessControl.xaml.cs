@@ -56,7 +56,7 @@ namespace Dranetia.AccessControlVxPlugin.View
 
             // When the SSLEnabled setting is exactly "0", the SSL column is hidden and the
             // auto-select column is widened with a full header.
-            if (!string.IsNullOrWhiteSpace(ConfigurationManager.AppSettings["SSLEnabled"]) && ConfigurationManager.AppSettings["SSLEnabled"].ToString() == "0")
+            if (!string.IsNullOrWhiteSpace(ConfigurationManager.AppSettings["SSLEnabled"]) && ConfigurationManager.AppSettings["SSLEnabled"] == "0")
             {
                 GridViewColumn column = null;
 

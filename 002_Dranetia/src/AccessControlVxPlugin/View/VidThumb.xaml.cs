@@ -65,8 +65,7 @@ namespace Dranetia.AccessControlVxPlugin.View
                 VidUnavailable.Visibility = Visibility.Hidden;
 
                 // attempt to load clips/frames
-                SerEventDevice currentEventDevice;
-                currentEventDevice = DataContext as SerEventDevice;
+                SerEventDevice currentEventDevice = DataContext as SerEventDevice;
 
                 if (currentEventDevice != null)
                 {
@@ -188,7 +187,7 @@ namespace Dranetia.AccessControlVxPlugin.View
                         // The marker's left margin is the frame index divided by the last index,
                         // times the image width minus the 10-pixel marker. For example, with 5
                         // frames and a width of 110, frame 2 gives 2/4*100 = 50.
-                        percentage = (((double)_currentFrame / ((double)(_totalFrames - 1))) * (imageWidth - 10));
+                        percentage = (((double)_currentFrame / (_totalFrames - 1)) * (imageWidth - 10));
 
                         // With a single frame the formula is 0/0, which gives NaN, so the marker
                         // is left where it is.

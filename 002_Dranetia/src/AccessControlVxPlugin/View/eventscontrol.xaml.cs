@@ -276,14 +276,14 @@ namespace Dranetia.AccessControlVxPlugin.View
                 // No drag-drop effect was performed, return event to list of available events to drag or drop
                 if (effect == DragDropEffects.None)
                 {
-                    if ((DataContext as MainViewModel) is MainViewModel mainView && mainView.HostGeneral != null)
+                    if (DataContext is MainViewModel mainViewModel && mainViewModel.HostGeneral != null)
                     {
                         if (_contentList != null && _contentList.Count > 0)
                         {
                             // Copies the payload into a new list so the host receives its own list
                             // rather than the field that the next drag overwrites.
                             var lstEventContent = new List<Phoenix.PluginHostInterfaces.LaunchContent>(_contentList);
-                            mainView.HostGeneral.LaunchContentList(lstEventContent);
+                            mainViewModel.HostGeneral.LaunchContentList(lstEventContent);
                     
                         }
                     }
@@ -375,7 +375,7 @@ namespace Dranetia.AccessControlVxPlugin.View
                     LaunchDataSource launchDataSource = new LaunchDataSource()
                     {
                         DataSourceId = dataSourceId,
-                        StartTimeUtc = (playbackTime.HasValue) ? Convert.ToDateTime(playbackTime).ToUniversalTime() : playbackTime,
+                        StartTimeUtc = (playbackTime.HasValue) ? playbackTime.Value.ToUniversalTime() : playbackTime,
                         IsPlaying = true,
                         LoopDuration = loopDuration
                     };

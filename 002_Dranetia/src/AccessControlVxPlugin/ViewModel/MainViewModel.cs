@@ -1066,7 +1066,7 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
         public MainViewModel(IPluginHostManager hostManager, PluginLog logger)
         {
             // The SSL option is shown only when the app setting SSLEnabled is exactly "1".
-            if (!string.IsNullOrWhiteSpace(ConfigurationManager.AppSettings["SSLEnabled"]) && ConfigurationManager.AppSettings["SSLEnabled"].ToString() == "1")
+            if (!string.IsNullOrWhiteSpace(ConfigurationManager.AppSettings["SSLEnabled"]) && ConfigurationManager.AppSettings["SSLEnabled"] == "1")
             {
                 SSLVisibility = Visibility.Visible;
             }
@@ -1255,8 +1255,7 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
         }
         private string GetEventSource()
         {
-            string retVal = string.Format("{0} ({1})", _detailsItem.Dev_Name, _detailsItem.Dev_Ip);
-            return retVal;
+            return string.Format("{0} ({1})", _detailsItem.Dev_Name, _detailsItem.Dev_Ip);
         }
         /// <summary>
         /// Parses a severity step and clamps it to 1..10. Unparseable text gives 1, "0" gives 1,
@@ -2392,13 +2391,13 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
                     {
                         _acPluginConfig = new AccessControlPluginConfiguration();
                     }
-                    var selectedIpAddress = SelectedAccessControlSystem != null ? SelectedAccessControlSystem.AccessControlSystem : AccessControlList.FirstOrDefault();
-                    if (selectedIpAddress != null && AccessControlList != null && AccessControlList.Any())
+                    var selectedSystem = SelectedAccessControlSystem != null ? SelectedAccessControlSystem.AccessControlSystem : AccessControlList.FirstOrDefault();
+                    if (selectedSystem != null && AccessControlList != null && AccessControlList.Any())
                     {
-                        _acPluginConfig.AccessControlConfiguration.IPAddress = selectedIpAddress.IPAddress;
-                        _acPluginConfig.AccessControlConfiguration.Port = Convert.ToInt32(selectedIpAddress.Port);
-                        _acPluginConfig.AccessControlConfiguration.UseSSL = selectedIpAddress.UseSSL;
-                        _acPluginConfig.AccessControlConfiguration.AutoSelectEvents = selectedIpAddress.AutoSelectEvents;
+                        _acPluginConfig.AccessControlConfiguration.IPAddress = selectedSystem.IPAddress;
+                        _acPluginConfig.AccessControlConfiguration.Port = selectedSystem.Port;
+                        _acPluginConfig.AccessControlConfiguration.UseSSL = selectedSystem.UseSSL;
+                        _acPluginConfig.AccessControlConfiguration.AutoSelectEvents = selectedSystem.AutoSelectEvents;
                     }
                     else
                     {
@@ -2452,8 +2451,8 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
 
                         foreach (var item in AccessControlSystems)
                         {
-                            var mController = AccessControlList.Where(ac => ac.IPAddress == item.AccessControlSystem.IPAddress).FirstOrDefault();
-                            if (mController == null || ((mController != null) && (item.AccessControlSystem.Port != mController.Port && item.AccessControlSystem.AutoSelectEvents != mController.AutoSelectEvents)))
+                            var listedSystem = AccessControlList.Where(ac => ac.IPAddress == item.AccessControlSystem.IPAddress).FirstOrDefault();
+                            if (listedSystem == null || ((listedSystem != null) && (item.AccessControlSystem.Port != listedSystem.Port && item.AccessControlSystem.AutoSelectEvents != listedSystem.AutoSelectEvents)))
                             {
                                 requiredToReload = true;
                             }

@@ -359,15 +359,14 @@ namespace Dranetia.AccessControlVxPlugin.Services.VxSdk
 
         private async Task<HttpResponseMessage> SendRequest(Uri uri)
         {
-            var HttpClientHandler = new HttpClientHandler() { UseCookies = false };
-            var httpClient = new HttpClient(HttpClientHandler);
+            var handler = new HttpClientHandler() { UseCookies = false };
+            var httpClient = new HttpClient(handler);
             var request = new HttpRequestMessage(HttpMethod.Get, uri);
 
             if (!string.IsNullOrWhiteSpace(_vxEndpoint.AuthToken))
             {
                 Trace.WriteLine("AuthToken = [hidden]");
-                var cookie = "auth_token=" + _vxEndpoint.AuthToken;
-                request.Headers.Add("Cookie", cookie);
+                request.Headers.Add("Cookie", "auth_token=" + _vxEndpoint.AuthToken);
             }
             else
             {
@@ -375,9 +374,7 @@ namespace Dranetia.AccessControlVxPlugin.Services.VxSdk
                 request.Headers.Add("X-Serenity-Password", EncodeToBase64(_vxEndpoint.Password));
             }
 
-            var response = await httpClient.SendAsync(request);
-
-            return response;
+            return await httpClient.SendAsync(request);
         }
     }
 }
