@@ -1,5 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using Dranetia.AccessControlVxPlugin.Managers;
+using Dranetia.AccessControlVxPlugin.Plugin;
 using Dranetia.AccessControlVxPlugin.ViewModel;
 using Dranetia.AccessControlVxPlugin.View;
 using Dranetia.Phoenix.PluginHostInterfaces;
@@ -211,7 +212,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
             get 
             {
                 Trace.WriteLine("[ACSPLUGIN] PluginID read from plugin: 0");
-                return "0"; 
+                return PluginConstants.PluginId; 
             }
         }        
 
@@ -226,7 +227,7 @@ namespace Dranetia.AccessControlVxPlugin.PluginAPI
 
         public override string Version
         {
-            get { return "3.8.1.0"; }
+            get { return PluginConstants.PluginVersion; }
         }
 
         /// <summary>
