@@ -1523,8 +1523,7 @@ namespace Dranetia.AccessControlVxPlugin.ViewModel
             InProgress = inProgress;
             EventPluginState.BeginSeverityRange = beginSeverityRange;
             EventPluginState.EndSeverityRange = endSeverityRange;
-            var b = new RangeValues(EventPluginState.BeginSeverityRange.ToString(), EventPluginState.EndSeverityRange.ToString());
-            SeverityRange = b;
+            SeverityRange = new RangeValues(EventPluginState.BeginSeverityRange.ToString(), EventPluginState.EndSeverityRange.ToString());
             UserEventsOnly = userEventsOnly;
             MatchCameraText = matchCameraText;
             foreach (ESerUser u in Users)
